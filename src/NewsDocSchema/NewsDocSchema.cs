@@ -1,0 +1,64 @@
+#pragma warning disable 1591
+
+namespace NewsDocSchema {
+    using System.Xml.Serialization;
+    
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://newsprovider.example/schemas/s_nwsvwr")]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="http://newsprovider.example/schemas/s_nwsvwr", IsNullable=false)]
+    public class Request {
+        
+        private Document documentField;
+        
+        /// <remarks/>
+        public Document Document {
+            get {
+                return this.documentField;
+            }
+            set {
+                this.documentField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://newsprovider.example/schemas/s_nwsvwr")]
+    public class Document {
+        
+        private Metadata metadataField;
+        
+        private Section[] bodyField;
+
+        /// <remarks/>
+        public Metadata Metadata {
+            get {
+                return this.metadataField;
+            }
+            set {
+                this.metadataField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlArrayItemAttribute(IsNullable=false)]
+        public Section[] Body {
+            get {
+                return this.bodyField;
+            }
+            set {
+                this.bodyField = value;
+            }
+        }
+    }
+}
+
+#pragma warning restore 1591
