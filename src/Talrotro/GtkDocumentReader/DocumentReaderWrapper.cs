@@ -45,6 +45,7 @@ namespace Talrotro.GtkDocumentReader {
 			InitSmarClientSchemaMode ();
 
 			SizeChanged += DocumentReaderWrapper_SizeChanged;
+			TalrotroKeyDown += DocumentReaderWrapper_TalrotroKeyDown;
 
 			Loaded += DocumentReaderWrapper_Loaded;
 			Trace.WriteLine ("GtkDocumentReader:: Wrapper creation took " + sw.ElapsedMilliseconds + " ms", "INFO");

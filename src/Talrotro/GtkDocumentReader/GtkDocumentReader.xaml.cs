@@ -7,6 +7,10 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using GtkDocumentSchema;
+using List = System.Windows.Documents.List;
+using Table = System.Windows.Documents.Table;
+using TableRow = System.Windows.Documents.TableRow;
+using TableCell = System.Windows.Documents.TableCell;
 
 namespace Talrotro.GtkDocumentReader
 {
@@ -572,6 +576,8 @@ namespace Talrotro.GtkDocumentReader
                     _tagUtil.ResetAllTags();
                     if (_document != null && _transformer != null)
                     {
+                        // A style that a request named replaces the transformer's own dictionary.
+                        if (!string.IsNullOrEmpty(DocumentStyle)) _transformer.DocStyle.StyleName = DocumentStyle;
                         _flowDocument = _transformer.ToFD(_document, _tagUtil);
                         if (ColumnMode == ColumnMode.AUTO && _autoColumnMode == ColumnMode.AUTO)
                         {

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using GtkDocumentSchema;
+using Section = GtkDocumentSchema.Section;
 
 namespace Talrotro.GtkDocumentReader
 {

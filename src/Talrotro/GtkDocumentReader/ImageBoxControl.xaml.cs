@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Talrotro.SmartClient.ClientServices;
+using ImageSource = Talrotro.SmartClient.ClientServices.ImageSource;
 
 namespace Talrotro.GtkDocumentReader
 {

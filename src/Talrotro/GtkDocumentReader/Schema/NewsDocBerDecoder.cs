@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Text;
 using System.Reflection;
 using System.IO;
-using TalrotroLP.BDE;
+using BloombergLP.BDE;
 
 namespace Talrotro.GtkDocumentReader.Schema {
 	/// <summary>
