@@ -16,11 +16,12 @@ namespace ExampleHost {
             string requestFile = Path.GetFullPath(args[0]);
             ImageSource.PictureFolder = Path.Combine(Path.GetDirectoryName(requestFile), "pictures");
 
+            Application application = new Application();
             Window window = new Window { Title = "GtkDocumentReader", Width = 900, Height = 700, Content = Program.CreateRootElement(args) };
             window.Loaded += delegate {
                 SCAggregateConnector.Publish("gtk-document", new Version("1.0"), MessageEncoding.XML, File.ReadAllBytes(requestFile));
             };
-            new Application().Run(window);
+            application.Run(window);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using Talrotro.GtkDocumentReader.Schema;
 using GtkDocumentSchema;
 using FlowDocument = System.Windows.Documents.FlowDocument;
@@ -19,20 +18,19 @@ namespace Talrotro.GtkDocumentReader {
         public DocumentStyle DocStyle { get; set; }
 
         private NewsDocSchema.Metadata _metadata;
-        private FlowDocument _fd;
 
         public FlowDocument ToFD(Document doc, TagUtil searchHelper) {
             // The news metadata comes BER-encoded in MetadataAgg; without it the header has no text.
             _metadata = doc.MetadataAgg != null && doc.MetadataAgg.Length > 0
                 ? NewsDocBerDecoder.DecodeBer(doc.MetadataAgg)
                 : new NewsDocSchema.Metadata();
-            _fd = new FlowDocument { Style = DocStyle.GetStyle("style_document") };
+            FlowDocument fd = new FlowDocument { Style = DocStyle.GetStyle("style_document") };
 
             foreach (Section section in doc.Body) {
-                TransformerUtils.DefaultSectionTransform(section, DocStyle, searchHelper, _fd.Blocks);
+                TransformerUtils.DefaultSectionTransform(section, DocStyle, searchHelper, fd.Blocks);
             }
 
-            return _fd;
+            return fd;
         }
 
         public UIElement GenerateHeader(Document doc) {
@@ -48,9 +46,6 @@ namespace Talrotro.GtkDocumentReader {
                 if (!string.IsNullOrEmpty(line)) {
                     header.Children.Add(new TextBlock { Text = line, Style = DocStyle.GetStyle("style_header_label") });
                 }
-            }
-            if (header.Children.Count > 0 && !string.IsNullOrEmpty(_metadata.Headline)) {
-                ((TextBlock)header.Children[0]).FontWeight = FontWeights.Bold;
             }
             return header;
         }
