@@ -443,9 +443,7 @@ namespace Talrotro.GtkDocumentReader
         protected virtual void OnDocumentStyleChanged(string oldVal, string newVal)
         {
             if (oldVal == newVal) return;
-            // Dereferences _transformer, so changing the style before any document is set would
-            // throw.
-            _tagUtil.DocStyle = _transformer.DocStyle;
+            if (_transformer != null) _tagUtil.DocStyle = _transformer.DocStyle;
             QueueGenerateDocument();
         }
 
@@ -576,8 +574,9 @@ namespace Talrotro.GtkDocumentReader
                     _tagUtil.ResetAllTags();
                     if (_document != null && _transformer != null)
                     {
-                        // A style that a request named replaces the transformer's own dictionary.
-                        if (!string.IsNullOrEmpty(DocumentStyle)) _transformer.DocStyle.StyleName = DocumentStyle;
+                        // A style that a request named replaces the transformer's own dictionary; the
+                        // error document keeps its own.
+                        if (!string.IsNullOrEmpty(DocumentStyle) && !(_transformer is TransformerError)) _transformer.DocStyle.StyleName = DocumentStyle;
                         _flowDocument = _transformer.ToFD(_document, _tagUtil);
                         if (ColumnMode == ColumnMode.AUTO && _autoColumnMode == ColumnMode.AUTO)
                         {

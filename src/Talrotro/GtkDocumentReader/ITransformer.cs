@@ -55,7 +55,7 @@ namespace Talrotro.GtkDocumentReader
             ret.Style = DocStyle.GetStyle("style_document");
             foreach (Section section in doc.Body)
             {
-                if (!string.IsNullOrEmpty(section.Header.Title))
+                if (!string.IsNullOrEmpty(section.Header?.Title))
                 {
                     Paragraph subtitle = new Paragraph();
                     subtitle.Style = DocStyle.GetStyle("style_header");

@@ -44,7 +44,7 @@ namespace Talrotro.GtkDocumentReader {
             };
             foreach (string line in lines) {
                 if (!string.IsNullOrEmpty(line)) {
-                    header.Children.Add(new TextBlock { Text = line, Style = DocStyle.GetStyle("style_header_label") });
+                    header.Children.Add(new Label { Content = line, Style = DocStyle.GetStyle("style_header_label") });
                 }
             }
             return header;

@@ -16,7 +16,7 @@ namespace Talrotro.GtkDocumentReader {
         public static bool DefaultSectionTransform(Section section, DocumentStyle docStyle, TagUtil tagManager, BlockCollection blocks) {
             // A failed header parse still shows the title as a plain unstyled paragraph, so the
             // header is never dropped.
-            if (!string.IsNullOrEmpty(section.Header.Title)) {
+            if (!string.IsNullOrEmpty(section.Header?.Title)) {
                 try {
                     GenericTextParser textParser = new GenericTextParser(section.Header.Title, docStyle, tagManager) {
                         TagAllowNewLine = false, TagAllowBulletList = false
