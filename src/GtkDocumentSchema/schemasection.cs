@@ -32,7 +32,7 @@ namespace GtkDocumentSchema {
             }
         }
 
-        [System.Xml.Serialization.XmlArrayItemAttribute("Items", typeof(SectionContent), IsNullable=false)]
+        [System.Xml.Serialization.XmlArrayItemAttribute("Items", typeof(SectionContent[]), IsNullable=false)]
         public SectionContent[][] ListItems {
             get {
                 return this.listItemsField;

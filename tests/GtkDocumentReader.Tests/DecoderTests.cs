@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Text;
+using System.Xml.Serialization;
 using BloombergLP.BDE;
 using GtkDocumentSchema;
 using Talrotro.GtkDocumentReader.Schema;
@@ -44,7 +46,8 @@ namespace GtkDocumentReader.Tests
 <Content><PREParagraph>pre</PREParagraph></Content>
 <Content><Table><AsString>a|b</AsString></Table></Content>
 <Content><Table><AsCells><ColumnWidths>10</ColumnWidths><ColumnWidths>20</ColumnWidths><Rows><IsHeaderRow>true</IsHeaderRow>
-  <Cells><ColumnSpan>2</ColumnSpan><Content><MLLParagraph>cell</MLLParagraph></Content></Cells></Rows></AsCells></Table></Content>
+  <Cells><ColumnSpan>2</ColumnSpan><Content><MLLParagraph>cell</MLLParagraph></Content></Cells></Rows>
+  <Rows><Cells><Content><MLLParagraph>plain</MLLParagraph></Content></Cells></Rows></AsCells></Table></Content>
 <Content><MLLExParagraph><Content>ex</Content><EmbeddedObject><Obj><Picture><Bbid>7</Bbid><Caption>pic</Caption></Picture></Obj>
   <HAlignment>Right</HAlignment><WithBorder>false</WithBorder></EmbeddedObject></MLLExParagraph></Content>
 <Content><List><Type>bullet</Type><Items><MLLParagraph>i1</MLLParagraph></Items><ListItems><Items><PREParagraph>li</PREParagraph></Items></ListItems></List></Content>
@@ -76,10 +79,12 @@ namespace GtkDocumentReader.Tests
             TableDefinition table = (TableDefinition)c[3].Item;
             Assert.Equal("", table.Style);
             Assert.Equal(new[] { 10, 20 }, table.ColumnWidths);
-            TableRow row = Assert.Single(table.Rows);
+            TableRow row = table.Rows[0];
             Assert.True(row.IsHeaderRow);
             Assert.Equal(2, row.Cells[0].ColumnSpan);
             Assert.Equal("cell", row.Cells[0].Content.Item);
+            Assert.False(table.Rows[1].IsHeaderRow);
+            Assert.Equal(1, table.Rows[1].Cells[0].ColumnSpan);
 
             MLLExParagraph ex = (MLLExParagraph)c[4].Item;
             Assert.Equal("ex", ex.Content);
@@ -95,6 +100,7 @@ namespace GtkDocumentReader.Tests
             Assert.Equal("bullet", list.Type);
             Assert.Equal("i1", list.Items[0].Item);
             Assert.Equal("li", list.ListItems[0][0].Item);
+            new XmlSerializer(typeof(List)).Serialize(new StringWriter(), list);
 
             EmbeddedObject video = (EmbeddedObject)c[6].Item;
             Assert.Equal(Alignment.Center, video.HAlignment);

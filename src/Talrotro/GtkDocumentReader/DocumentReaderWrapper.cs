@@ -133,23 +133,30 @@ namespace Talrotro.GtkDocumentReader {
 
 		void OnAggregateReceived(string schemaName, Version version, MessageEncoding encoding, byte[] data) {
 			byte[] berData = null;
-			// Any other encoding leaves berData null, and decoding then fails on the dispatcher
-			// thread.
-			switch (encoding) {
-			case MessageEncoding.XML:
-				berData = GtkDocumentBerDecoder.ConvertXmlEncodedToBer (data);
-				break;
-			case MessageEncoding.BER:
-				berData = data;
-				break;
-			}
-			// This catch covers only the scheduling; decode errors thrown later inside the action
-			// are not caught here.
+			// This catch covers the XML conversion and the scheduling; decode errors thrown later
+			// on the dispatcher thread are caught inside the action.
 			try {
+				// Any other encoding leaves berData null, and decoding then fails inside the action.
+				switch (encoding) {
+				case MessageEncoding.XML:
+					berData = GtkDocumentBerDecoder.ConvertXmlEncodedToBer (data);
+					break;
+				case MessageEncoding.BER:
+					berData = data;
+					break;
+				}
                 Action action = () =>
                 {
                     Stopwatch sw = Stopwatch.StartNew();
-                    _docReader.OnPropertiesChange(GtkDocumentBerDecoder.DecodeBer(berData));
+                    GtkDocumentSchema.Properties properties;
+                    try {
+                        properties = GtkDocumentBerDecoder.DecodeBer(berData);
+                    }
+                    catch (Exception ex) {
+                        Trace.WriteLine (ex.ToString (), "ERROR");
+                        return;
+                    }
+                    _docReader.OnPropertiesChange(properties);
                     Trace.WriteLine("GtkDocumentReaderControl::Decode/process Aggregate took " + sw.ElapsedMilliseconds + " ms", "INFO");
                 };
                 // The message arrives off the UI thread, so the control update is marshalled onto

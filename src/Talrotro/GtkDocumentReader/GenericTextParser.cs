@@ -306,6 +306,10 @@ namespace Talrotro.GtkDocumentReader
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
+                        // A self-closing tag has no end tag, so only the tags that open no context
+                        // or stack entry are handled.
+                        if (reader.IsEmptyElement && reader.Name != "br" && reader.Name != "tag" && reader.Name != "img")
+                            break;
                         switch (reader.Name)
                         {
                             case "a":
@@ -391,12 +395,18 @@ namespace Talrotro.GtkDocumentReader
                                 {
                                     ListItem parentItem = (ListItem)parentBlock.Peek();
                                     List ownerList = parentItem.List;
-                                    // For <li><ul>, the current item is dropped and the nested
-                                    // list is attached to the item before it. The removed item
-                                    // stays on parentBlock so that the later </li> still pops one
-                                    // entry.
-                                    ownerList.ListItems.Remove(parentItem);
-                                    ownerList.ListItems.LastListItem.Blocks.Add(bulletList);
+                                    // For an empty <li><ul> after another item, the current item
+                                    // is dropped and the nested list is attached to the item
+                                    // before it. The removed item stays on parentBlock so that the
+                                    // later </li> still pops one entry. A first item, or one that
+                                    // already holds text, keeps the nested list itself.
+                                    if (parentItem.Blocks.Count == 0 && parentItem.PreviousListItem != null)
+                                    {
+                                        ownerList.ListItems.Remove(parentItem);
+                                        ownerList.ListItems.LastListItem.Blocks.Add(bulletList);
+                                    }
+                                    else
+                                        parentItem.Blocks.Add(bulletList);
                                 }
                                 else
                                 {
@@ -467,7 +477,7 @@ namespace Talrotro.GtkDocumentReader
                             if (contexts.ContainsKey("strikethrough"))
                                 run.TextDecorations = TextDecorations.Strikethrough;
                             if (contexts.ContainsKey("underline"))
-                                run.TextDecorations = TextDecorations.Underline;
+                                run.TextDecorations = contexts.ContainsKey("strikethrough") ? new TextDecorationCollection(TextDecorations.Strikethrough) { TextDecorations.Underline } : TextDecorations.Underline;
                             inlines.Add(run);
 
                             if (contexts.ContainsKey("searchresult"))

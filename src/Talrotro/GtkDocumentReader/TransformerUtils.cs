@@ -310,8 +310,8 @@ namespace Talrotro.GtkDocumentReader {
             }
             BlockUIContainer buic = new BlockUIContainer(imgBoxControl);
             fig.Blocks.Add(buic);
-            // The same container is added to both the figure and the outer blocks.
-            blocks.Add(buic);
+            // A figure is an inline, so a paragraph places it in the outer blocks.
+            blocks.Add(new Paragraph(fig));
 
             // Figure size is known only after the image loads, so width and height are set from
             // the control's measured size then.

@@ -295,14 +295,14 @@ namespace Talrotro.GtkDocumentReader.Schema
                     for (int i = 0; i < table.Rows.Length; ++i)
                     {
                         TableRow tableRow = new TableRow();
-                        tableRow.IsHeaderRow = rowsAggregate[i].field("IsHeaderRow") != null && rowsAggregate[i].field("IsHeaderRow").asBool();
+                        tableRow.IsHeaderRow = !rowsAggregate[i].field("IsHeaderRow").isNull && rowsAggregate[i].field("IsHeaderRow").asBool();
 
                         BDE.bcemAggregate cellsAggregate = rowsAggregate[i].field("Cells");
                         tableRow.Cells = new TableCell[cellsAggregate.length];
                         for (int j = 0; j < tableRow.Cells.Length; ++j)
                         {
                             tableRow.Cells[j] = new TableCell();
-                            tableRow.Cells[j].ColumnSpan = (cellsAggregate[j].field("ColumnSpan") == null ? 1 : cellsAggregate[j].field("ColumnSpan").asInt());
+                            tableRow.Cells[j].ColumnSpan = (cellsAggregate[j].field("ColumnSpan").isNull ? 1 : cellsAggregate[j].field("ColumnSpan").asInt());
                             // Cell content is decoded with this same method, so tables, lists and
                             // paragraphs can nest inside cells to any depth the input carries.
                             tableRow.Cells[j].Content = DecodeSectionContent(cellsAggregate[j].field("Content"));
@@ -662,10 +662,12 @@ namespace Talrotro.GtkDocumentReader.Schema
                 // The schema is an embedded resource. The name must match the resource's
                 // namespace-qualified manifest name, or the stream cannot be found.
                 Assembly currentAssembly = Assembly.GetExecutingAssembly();
-                Stream stream = currentAssembly.GetManifestResourceStream("Bloomberg.GtkDocumentReader.Schema.gtk-document-1-0.xsd");
-
-                byte[] bytesInStream = new byte[stream.Length];
-                stream.Read(bytesInStream, 0, (int)stream.Length);
+                byte[] bytesInStream;
+                using (Stream stream = currentAssembly.GetManifestResourceStream("Bloomberg.GtkDocumentReader.Schema.gtk-document-1-0.xsd"))
+                {
+                    bytesInStream = new byte[stream.Length];
+                    stream.Read(bytesInStream, 0, (int)stream.Length);
+                }
                 string schmNode = Encoding.UTF8.GetString(bytesInStream);
 
                 // The schema text is handed to bdemSchema without its XML declaration. Everything
