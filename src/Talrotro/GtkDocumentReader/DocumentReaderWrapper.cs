@@ -42,7 +42,7 @@ namespace Talrotro.GtkDocumentReader {
 			Stopwatch sw = Stopwatch.StartNew ();
 			_docReader = new GtkDocumentReaderControl ();
 			Content = _docReader;
-			InitSmarClientSchemaMode ();
+			InitSmartClientSchemaMode ();
 
 			SizeChanged += DocumentReaderWrapper_SizeChanged;
 			TalrotroKeyDown += DocumentReaderWrapper_TalrotroKeyDown;
@@ -77,7 +77,7 @@ namespace Talrotro.GtkDocumentReader {
 			
 		}
 
-		void InitSmarClientSchemaMode() {
+		void InitSmartClientSchemaMode() {
 			_connector = new SCAggregateConnector ();
 			_connector.Subscribe (OnAggregateReceived);
 			_connector.AcceptExternalPropertyChanges ();

@@ -375,14 +375,14 @@ namespace Talrotro.GtkDocumentReader
             if (oldVal == newVal) return;
             // Switches viewers first so that QueueAdjustLayout, which returns early outside paging
             // mode, sees the new mode.
-            SwichPageScrollMode(GetRealColumnMode() == GtkDocumentSchema.ColumnMode.SCROLLING);
+            SwitchPageScrollMode(GetRealColumnMode() == GtkDocumentSchema.ColumnMode.SCROLLING);
             QueueAdjustLayout();
         }
 
         // Switches between paging and scrolling mode
         //  - In paging mode, we use the FlowDocumentPageViewer to display and paginate the _flowDocument
         //  - In scrolling mode, we use the FlowDocumentScrollViewer to display the _flowDocument contiguously
-        protected void SwichPageScrollMode(bool toScrolling)
+        protected void SwitchPageScrollMode(bool toScrolling)
         {
             if (toScrolling)
             {
@@ -599,14 +599,14 @@ namespace Talrotro.GtkDocumentReader
                 }
                 if (GetRealColumnMode() == ColumnMode.SCROLLING)
                 {
-                    SwichPageScrollMode(true);
+                    SwitchPageScrollMode(true);
                 }
                 else
                 {
-                    SwichPageScrollMode(false);
+                    SwitchPageScrollMode(false);
                 }
 
-                // SwichPageScrollMode has already attached _flowDocument to the active viewer, so
+                // SwitchPageScrollMode has already attached _flowDocument to the active viewer, so
                 // this assignment repeats it.
                 if (InPagingMode)
                 {
