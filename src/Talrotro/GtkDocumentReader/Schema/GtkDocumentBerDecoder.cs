@@ -40,8 +40,8 @@ namespace Talrotro.GtkDocumentReader.Schema
                 _schema = GetSchema();
             }
 
-            // store result in new created document object
-            Properties document = new Properties();
+            // store result in new created properties object
+            Properties properties = new Properties();
 
             // 1. Create a bcemAggregate object of the top-level type, then decode the BER data into it
             BDE.bcemAggregate top_aggregate = new BDE.bcemAggregate(_schema, "Request");
@@ -50,196 +50,196 @@ namespace Talrotro.GtkDocumentReader.Schema
             //    You can access nested aggregates using the bcemAggregate::field accessor.
             top_aggregate.BerDecode(data);
 
-            // Document is optional. When it is absent, document.Document stays null and only the
+            // Document is optional. When it is absent, properties.Document stays null and only the
             // view options below are filled in.
             if (!top_aggregate.field("Document").isNull)
             {
-                document.Document = new Document();
+                properties.Document = new Document();
                 BDE.bcemAggregate document_aggregate = top_aggregate.field("Document");
 
                 // MetadataAgg is copied element by element into a byte array. Each element goes
                 // through Convert.ToByte, so a value outside 0..255 throws OverflowException.
                 System.Array dataArray = document_aggregate.field("MetadataAgg").asArray();
-                document.Document.MetadataAgg = new byte[dataArray.Length];
+                properties.Document.MetadataAgg = new byte[dataArray.Length];
                 for (int i = 0; i < dataArray.Length; i++)
                 {
-                    document.Document.MetadataAgg[i] = Convert.ToByte(dataArray.GetValue(i));
+                    properties.Document.MetadataAgg[i] = Convert.ToByte(dataArray.GetValue(i));
                 }
 
                 // The decoded Metadata is filled separately from the raw MetadataAgg bytes, so
                 // both forms are available.
-                document.Document.Metadata = DecodeDocumentMetadata(document_aggregate.field("Metadata"));
+                properties.Document.Metadata = DecodeDocumentMetadata(document_aggregate.field("Metadata"));
 
                 BDE.bcemAggregate type_aggregate = document_aggregate.field("Type");
                 if (!type_aggregate.isNull)
                 {
-                    document.Document.Type = type_aggregate.asString();
+                    properties.Document.Type = type_aggregate.asString();
                 }
 
-                BDE.bcemAggregate dataaggregate = document_aggregate.field("BodyAgg");
-                if (!dataaggregate.isNull)
+                BDE.bcemAggregate body_agg_aggregate = document_aggregate.field("BodyAgg");
+                if (!body_agg_aggregate.isNull)
                 {
                     // The raw BodyAgg bytes are kept on the document next to the decoded sections.
-                    System.Array array = dataaggregate.asArray();
-                    document.Document.BodyAgg = new byte[array.Length];
+                    System.Array array = body_agg_aggregate.asArray();
+                    properties.Document.BodyAgg = new byte[array.Length];
                     for (int i = 0; i < array.Length; i++ )
                     {
-                        document.Document.BodyAgg[i] = Convert.ToByte(array.GetValue(i));
+                        properties.Document.BodyAgg[i] = Convert.ToByte(array.GetValue(i));
                     }
 
                     // BodyAgg carries a Body that was BER-encoded on its own, so it is decoded
                     // again against the schema's "Body" type. When BodyAgg is present it wins over
                     // any inline Body field.
                     BDE.bcemAggregate body_aggregate = new BDE.bcemAggregate(_schema, "Body");
-                    body_aggregate.BerDecode(document.Document.BodyAgg);
-                    document.Document.Body = DecodeBodyAggregate(body_aggregate);
+                    body_aggregate.BerDecode(properties.Document.BodyAgg);
+                    properties.Document.Body = DecodeBodyAggregate(body_aggregate);
                 }
                 else
                 {
                     // With no BodyAgg the inline Body is decoded. DecodeBodyAggregate returns null
                     // when that is absent too.
-                    document.Document.Body = DecodeBodyAggregate(document_aggregate.field("Body"));
+                    properties.Document.Body = DecodeBodyAggregate(document_aggregate.field("Body"));
                 }
             }
 
-            BDE.bcemAggregate column_mode_aggregate = top_aggregate.field("ColumnMode");
-            if (!column_mode_aggregate.isNull)
+            BDE.bcemAggregate field_aggregate = top_aggregate.field("ColumnMode");
+            if (!field_aggregate.isNull)
             {
                 // The Specified flag is set as soon as the field is present, before the string is
                 // matched. An unknown value leaves ColumnMode at its enum default while still
                 // marked as specified.
-                document.ColumnModeSpecified = true;
+                properties.ColumnModeSpecified = true;
 
-                switch (column_mode_aggregate.asString())
+                switch (field_aggregate.asString())
                 {
                     case "SINGLE":
-                        document.ColumnMode = ColumnMode.SINGLE;
+                        properties.ColumnMode = ColumnMode.SINGLE;
                         break;
 
                     case "MULTIPLE":
-                        document.ColumnMode = ColumnMode.MULTIPLE;
+                        properties.ColumnMode = ColumnMode.MULTIPLE;
                         break;
 
                     case "AUTO":
-                        document.ColumnMode = ColumnMode.AUTO;
+                        properties.ColumnMode = ColumnMode.AUTO;
                         break;
 
                     case "SCROLLING":
-                        document.ColumnMode = ColumnMode.SCROLLING;
+                        properties.ColumnMode = ColumnMode.SCROLLING;
                         break;
                 }
             }
             
-            column_mode_aggregate = top_aggregate.field("Style");
-            if (!column_mode_aggregate.isNull) 
+            field_aggregate = top_aggregate.field("Style");
+            if (!field_aggregate.isNull) 
             {
-                document.Style = column_mode_aggregate.asString();
+                properties.Style = field_aggregate.asString();
             }
 
-            column_mode_aggregate = top_aggregate.field("TextSize");
-            if (!column_mode_aggregate.isNull)
+            field_aggregate = top_aggregate.field("TextSize");
+            if (!field_aggregate.isNull)
             {
                 // As with ColumnMode, an unrecognised text size string leaves TextSize at its
                 // default but still flagged as specified.
-                document.TextSizeSpecified = true;                
-                switch(column_mode_aggregate.asString())
+                properties.TextSizeSpecified = true;                
+                switch(field_aggregate.asString())
                 {
                     case "EXTRA_SMALL":
-                        document.TextSize = TextSize.EXTRA_SMALL;
+                        properties.TextSize = TextSize.EXTRA_SMALL;
                         break;
 
                     case "SMALL":
-                        document.TextSize = TextSize.SMALL;
+                        properties.TextSize = TextSize.SMALL;
                         break;
 
                     case "NORMAL":
-                        document.TextSize = TextSize.NORMAL;
+                        properties.TextSize = TextSize.NORMAL;
                         break;
 
                     case "LARGE":
-                        document.TextSize = TextSize.LARGE;
+                        properties.TextSize = TextSize.LARGE;
                         break;
 
                     case "EXTRA_LARGE":
-                        document.TextSize = TextSize.EXTRA_LARGE;
+                        properties.TextSize = TextSize.EXTRA_LARGE;
                         break;
 
                     case "EXTRA_EXTRA_LARGE":
-                        document.TextSize = TextSize.EXTRA_EXTRA_LARGE;
+                        properties.TextSize = TextSize.EXTRA_EXTRA_LARGE;
                         break;
                 }
             }
 
-            column_mode_aggregate = top_aggregate.field("SearchStr");
-            if (!column_mode_aggregate.isNull)
+            field_aggregate = top_aggregate.field("SearchStr");
+            if (!field_aggregate.isNull)
             {
-                document.SearchStr = column_mode_aggregate.asString();
+                properties.SearchStr = field_aggregate.asString();
             }
 
-            column_mode_aggregate = top_aggregate.field("SearchReq");
-            if (!column_mode_aggregate.isNull)
+            field_aggregate = top_aggregate.field("SearchReq");
+            if (!field_aggregate.isNull)
             {
                 // An unrecognised search action leaves SearchReq at its default but still flagged
                 // as specified.
-                document.SearchReqSpecified = true;
+                properties.SearchReqSpecified = true;
 
-                switch (column_mode_aggregate.asString())
+                switch (field_aggregate.asString())
                 {
                     case "SEARCH_FIRST":
-                        document.SearchReq = SearchActionType.SEARCH_FIRST;
+                        properties.SearchReq = SearchActionType.SEARCH_FIRST;
                         break;
 
                     case "SEARCH_LAST":
-                        document.SearchReq = SearchActionType.SEARCH_LAST;
+                        properties.SearchReq = SearchActionType.SEARCH_LAST;
                         break;
 
                     case "SEARCH_PREV":
-                        document.SearchReq = SearchActionType.SEARCH_PREV;
+                        properties.SearchReq = SearchActionType.SEARCH_PREV;
                         break;
 
                     case "SEARCH_NEXT":
-                        document.SearchReq = SearchActionType.SEARCH_NEXT;
+                        properties.SearchReq = SearchActionType.SEARCH_NEXT;
                         break;
                 }
             }
 
-            column_mode_aggregate = top_aggregate.field("NavigateTag");
-            if (!column_mode_aggregate.isNull)
+            field_aggregate = top_aggregate.field("NavigateTag");
+            if (!field_aggregate.isNull)
             {                
                 // NavigateTag has no Specified flag; the object itself existing marks it as
                 // requested. TagName is read without a null check, and a Direction that matches no
                 // case keeps the default SearchActionType.
-                document.NavigateTag = new NavigateTypeRequest() { TagName = column_mode_aggregate.field("TagName").asString() };
-                switch (column_mode_aggregate.field("Direction").asString())
+                properties.NavigateTag = new NavigateTypeRequest() { TagName = field_aggregate.field("TagName").asString() };
+                switch (field_aggregate.field("Direction").asString())
                 {
                     case "SEARCH_FIRST":
-                        document.NavigateTag.Direction = SearchActionType.SEARCH_FIRST;
+                        properties.NavigateTag.Direction = SearchActionType.SEARCH_FIRST;
                         break;
 
                     case "SEARCH_LAST":
-                        document.NavigateTag.Direction = SearchActionType.SEARCH_LAST;
+                        properties.NavigateTag.Direction = SearchActionType.SEARCH_LAST;
                         break;
 
                     case "SEARCH_PREV":
-                        document.NavigateTag.Direction = SearchActionType.SEARCH_PREV;
+                        properties.NavigateTag.Direction = SearchActionType.SEARCH_PREV;
                         break;
 
                     case "SEARCH_NEXT":
-                        document.NavigateTag.Direction = SearchActionType.SEARCH_NEXT;
+                        properties.NavigateTag.Direction = SearchActionType.SEARCH_NEXT;
                         break;
                 }
             }
 
-            column_mode_aggregate = top_aggregate.field("Scale");
-            if (!column_mode_aggregate.isNull)
+            field_aggregate = top_aggregate.field("Scale");
+            if (!field_aggregate.isNull)
             {
                 // Scale is a plain bool, so the flag is the only way to tell an explicit false
                 // from an absent field.
-                document.ScaleSpecified = true;
-                document.Scale = column_mode_aggregate.asBool();                
+                properties.ScaleSpecified = true;
+                properties.Scale = field_aggregate.asBool();                
             }
 
-            return document;
+            return properties;
         }
 
         /// <summary>
@@ -579,9 +579,7 @@ namespace Talrotro.GtkDocumentReader.Schema
                         BDE.bcemAggregate theAggregateVal = valueAggregate.field("theAggregate").field("elements");
                         metaDataNameValue.value.ItemElementName = ItemChoiceType.theAggregate;
                         
-                        MetaDataNameValue[] op = DecodeDocumentMetadata(theAggregateVal);
-
-                        metaDataNameValue.value.Item = op;
+                        metaDataNameValue.value.Item = DecodeDocumentMetadata(theAggregateVal);
                     }
                     else if (!valueAggregate.field("theIntArray").isNull)
                     {
@@ -612,38 +610,38 @@ namespace Talrotro.GtkDocumentReader.Schema
 
                         int arraySize = theStringArray.length;
                         MetaDataStringArray data = new MetaDataStringArray();
-                        string[] objArray = new string[arraySize];
+                        string[] stringArray = new string[arraySize];
                         for (int i = 0; i < arraySize; ++i)
                         {
                             // Null elements stay null in the string array, keeping positions
                             // aligned with the input.
                             if (!theStringArray[i].field("elements").isNull)
                             {
-                                BDE.bcemAggregate theIntElement = theStringArray[i].field("elements");
-                                objArray[i] = theIntElement.asString();
+                                BDE.bcemAggregate theStringElement = theStringArray[i].field("elements");
+                                stringArray[i] = theStringElement.asString();
                             }
                         }
-                        data.elements = objArray;
+                        data.elements = stringArray;
                         metaDataNameValue.value.Item = data;
                     }
                     else if (!valueAggregate.field("theDoubleArray").isNull)
                     {
-                        BDE.bcemAggregate theStringArray = valueAggregate.field("theDoubleArray");
+                        BDE.bcemAggregate theDoubleArray = valueAggregate.field("theDoubleArray");
                         metaDataNameValue.value.ItemElementName = ItemChoiceType.theDoubleArray;
 
-                        int arraySize = theStringArray.length;
+                        int arraySize = theDoubleArray.length;
                         MetaDataDoubleArray data = new MetaDataDoubleArray();
-                        double[] objArray = new double[arraySize];
+                        double[] doubleArray = new double[arraySize];
                         for (int i = 0; i < arraySize; ++i)
                         {
                             // Null elements stay 0.0 in the double array.
-                            if (!theStringArray[i].field("elements").isNull)
+                            if (!theDoubleArray[i].field("elements").isNull)
                             {
-                                BDE.bcemAggregate theIntElement = theStringArray[i].field("elements");
-                                objArray[i] = theIntElement.asDouble();
+                                BDE.bcemAggregate theDoubleElement = theDoubleArray[i].field("elements");
+                                doubleArray[i] = theDoubleElement.asDouble();
                             }
                         }
-                        data.elements = objArray;
+                        data.elements = doubleArray;
                         metaDataNameValue.value.Item = data;
                     }
                 }
@@ -668,17 +666,17 @@ namespace Talrotro.GtkDocumentReader.Schema
                     bytesInStream = new byte[stream.Length];
                     stream.Read(bytesInStream, 0, (int)stream.Length);
                 }
-                string schmNode = Encoding.UTF8.GetString(bytesInStream);
+                string schemaText = Encoding.UTF8.GetString(bytesInStream);
 
                 // The schema text is handed to bdemSchema without its XML declaration. Everything
                 // up to and including the declaration is removed, and text with no declaration
                 // passes through as it is.
-                if (schmNode.IndexOf("<?xml version='1.0' encoding='UTF-8'?>") >= 0)
+                if (schemaText.IndexOf("<?xml version='1.0' encoding='UTF-8'?>") >= 0)
                 {
-                    schmNode = schmNode.Substring(schmNode.IndexOf("<?xml version='1.0' encoding='UTF-8'?>") + "<?xml version='1.0' encoding='UTF-8'?>".Length);
+                    schemaText = schemaText.Substring(schemaText.IndexOf("<?xml version='1.0' encoding='UTF-8'?>") + "<?xml version='1.0' encoding='UTF-8'?>".Length);
                 }
 
-                return new BDE.bdemSchema(schmNode);
+                return new BDE.bdemSchema(schemaText);
             }
             catch
             {

@@ -23,57 +23,57 @@ namespace Talrotro.GtkDocumentReader.Schema {
 			// Any error thrown while decoding propagates to the caller; no partial Metadata is
 			// returned.
 			aggregate.BerDecode(data);
-			bcemAggregate aggregate2 = aggregate.field("Headline");
-			if (!aggregate2.isNull) {
-				metadata.Headline = aggregate2.asString();
+			bcemAggregate headlineAggregate = aggregate.field("Headline");
+			if (!headlineAggregate.isNull) {
+				metadata.Headline = headlineAggregate.asString();
 			}
-			bcemAggregate aggregate3 = aggregate.field("By");
-			if (!aggregate3.isNull) {
+			bcemAggregate byAggregate = aggregate.field("By");
+			if (!byAggregate.isNull) {
 				// An empty list gives an empty array, not null, so callers must check Length as
 				// well as null.
-				metadata.By = new string[aggregate3.length];
-				for (int i = 0; i < aggregate3.length; i++) {
-					metadata.By[i] = aggregate3[i].asString();
+				metadata.By = new string[byAggregate.length];
+				for (int i = 0; i < byAggregate.length; i++) {
+					metadata.By[i] = byAggregate[i].asString();
 				}
 			}
-			bcemAggregate aggregate4 = aggregate.field("Timestamp");
-			if (!aggregate4.isNull) {
-				metadata.Timestamp = aggregate4.asDateTime();
+			bcemAggregate timestampAggregate = aggregate.field("Timestamp");
+			if (!timestampAggregate.isNull) {
+				metadata.Timestamp = timestampAggregate.asDateTime();
 			}
-			bcemAggregate aggregate5 = aggregate.field("EmbeddedMultimedia");
-			if (!aggregate5.isNull) {
-				metadata.EmbeddedMultimedia = new NewsDocSchema.Multimedia[aggregate5.length];
-				for (int j = 0; j < aggregate5.length; j++) {
+			bcemAggregate multimediaAggregate = aggregate.field("EmbeddedMultimedia");
+			if (!multimediaAggregate.isNull) {
+				metadata.EmbeddedMultimedia = new NewsDocSchema.Multimedia[multimediaAggregate.length];
+				for (int j = 0; j < multimediaAggregate.length; j++) {
 					NewsDocSchema.Multimedia multimedia = new NewsDocSchema.Multimedia();
 					// An entry can carry a Picture, a Video, or both. When both are present, the
 					// Video assigned below replaces the Picture in Item.
-					bcemAggregate aggregate6 = aggregate5[j].field("Picture");
-					if (!aggregate6.isNull) {
+					bcemAggregate pictureAggregate = multimediaAggregate[j].field("Picture");
+					if (!pictureAggregate.isNull) {
 						multimedia.Item = new NewsDocSchema.Picture();
-						if (!aggregate6.field("Id").isNull) {
-							((NewsDocSchema.Picture)multimedia.Item).Id = aggregate6.field("Id").asInt();
+						if (!pictureAggregate.field("Id").isNull) {
+							((NewsDocSchema.Picture)multimedia.Item).Id = pictureAggregate.field("Id").asInt();
 						}
-						if (!aggregate6.field("Caption").isNull) {
-							((NewsDocSchema.Picture)multimedia.Item).Caption = aggregate6.field("Caption").asString();
+						if (!pictureAggregate.field("Caption").isNull) {
+							((NewsDocSchema.Picture)multimedia.Item).Caption = pictureAggregate.field("Caption").asString();
 						}
-						if (!aggregate6.field("LinkUri").isNull) {
-							((NewsDocSchema.Picture)multimedia.Item).LinkUri = aggregate6.field("LinkUri").asString();
+						if (!pictureAggregate.field("LinkUri").isNull) {
+							((NewsDocSchema.Picture)multimedia.Item).LinkUri = pictureAggregate.field("LinkUri").asString();
 						}
 					}
-					bcemAggregate aggregate7 = aggregate5[j].field("Video");
-					if (!aggregate7.isNull) {
+					bcemAggregate videoAggregate = multimediaAggregate[j].field("Video");
+					if (!videoAggregate.isNull) {
 						multimedia.Item = new NewsDocSchema.Video();
-						if (!aggregate7.field("Id").isNull) {
-							((NewsDocSchema.Video)multimedia.Item).Id = aggregate7.field("Id").asInt();
+						if (!videoAggregate.field("Id").isNull) {
+							((NewsDocSchema.Video)multimedia.Item).Id = videoAggregate.field("Id").asInt();
 						}
-						if (!aggregate7.field("PreviewPicture").isNull) {
-							((NewsDocSchema.Video)multimedia.Item).PreviewPicture = aggregate7.field("PreviewPicture").asInt();
+						if (!videoAggregate.field("PreviewPicture").isNull) {
+							((NewsDocSchema.Video)multimedia.Item).PreviewPicture = videoAggregate.field("PreviewPicture").asInt();
 						}
-						if (!aggregate7.field("Caption").isNull) {
-							((NewsDocSchema.Video)multimedia.Item).Caption = aggregate7.field("Caption").asString();
+						if (!videoAggregate.field("Caption").isNull) {
+							((NewsDocSchema.Video)multimedia.Item).Caption = videoAggregate.field("Caption").asString();
 						}
-						if (!aggregate7.field("LinkUri").isNull) {
-							((NewsDocSchema.Video)multimedia.Item).LinkUri = aggregate7.field("LinkUri").asString();
+						if (!videoAggregate.field("LinkUri").isNull) {
+							((NewsDocSchema.Video)multimedia.Item).LinkUri = videoAggregate.field("LinkUri").asString();
 						}
 					}
 					// An entry that has neither a Picture nor a Video is still stored, with Item
@@ -81,11 +81,11 @@ namespace Talrotro.GtkDocumentReader.Schema {
 					metadata.EmbeddedMultimedia[j] = multimedia;
 				}
 			}
-			bcemAggregate aggregate8 = aggregate.field("Language");
-			if (!aggregate8.isNull) {
+			bcemAggregate languageAggregate = aggregate.field("Language");
+			if (!languageAggregate.isNull) {
 				// An unrecognised language code leaves Language at its default enum value, so the
 				// document is treated as that language instead of raising an error.
-				switch (aggregate8.asString()) {
+				switch (languageAggregate.asString()) {
 				case "en": {
 						metadata.Language = NewsDocSchema.DocumentLang.en;
 						break;
@@ -191,26 +191,26 @@ namespace Talrotro.GtkDocumentReader.Schema {
 					}
 				}
 			}
-			bcemAggregate aggregate9 = aggregate.field("WireMnemonic");
-			if (!aggregate9.isNull) {
-				metadata.WireMnemonic = aggregate9.asString();
+			bcemAggregate wireMnemonicAggregate = aggregate.field("WireMnemonic");
+			if (!wireMnemonicAggregate.isNull) {
+				metadata.WireMnemonic = wireMnemonicAggregate.asString();
 			}
-			bcemAggregate aggregate10 = aggregate.field("BnExclusive");
-			if (!aggregate10.isNull) {
-				metadata.BnExclusive = aggregate10.asBool();
+			bcemAggregate bnExclusiveAggregate = aggregate.field("BnExclusive");
+			if (!bnExclusiveAggregate.isNull) {
+				metadata.BnExclusive = bnExclusiveAggregate.asBool();
 			}
-			bcemAggregate aggregate11 = aggregate.field("InfoLine");
-			if (!aggregate11.isNull) {
-				metadata.InfoLine = aggregate11.asString();
+			bcemAggregate infoLineAggregate = aggregate.field("InfoLine");
+			if (!infoLineAggregate.isNull) {
+				metadata.InfoLine = infoLineAggregate.asString();
 			}
-			bcemAggregate aggregate12 = aggregate.field("ExclAnnotation");
-			if (!aggregate12.isNull) {
-				metadata.ExclAnnotation = aggregate12.asString();
+			bcemAggregate exclAnnotationAggregate = aggregate.field("ExclAnnotation");
+			if (!exclAnnotationAggregate.isNull) {
+				metadata.ExclAnnotation = exclAnnotationAggregate.asString();
 			}
-			bcemAggregate aggregate13 = aggregate.field("ColumnMode");
-			if (!aggregate13.isNull) {
+			bcemAggregate columnModeAggregate = aggregate.field("ColumnMode");
+			if (!columnModeAggregate.isNull) {
 				string columnMode;
-				if ((columnMode = aggregate13.asString()) != null) {
+				if ((columnMode = columnModeAggregate.asString()) != null) {
 					if (columnMode == "AUTO") {
 						metadata.ColumnMode = NewsDocSchema.ColumnMode.AUTO;
 					} else if (columnMode == "SINGLE") {
@@ -226,13 +226,13 @@ namespace Talrotro.GtkDocumentReader.Schema {
 				// marked as specified.
 				metadata.ColumnModeSpecified = true;
 			}
-			bcemAggregate aggregate14 = aggregate.field("Suid");
-			if (!aggregate14.isNull) {
-				metadata.Suid = aggregate14.asString();
+			bcemAggregate suidAggregate = aggregate.field("Suid");
+			if (!suidAggregate.isNull) {
+				metadata.Suid = suidAggregate.asString();
 			}
-			bcemAggregate aggregate15 = aggregate.field("TimeZone");
-			if (!aggregate15.isNull) {
-				metadata.TimeZone = aggregate15.asInt();
+			bcemAggregate timeZoneAggregate = aggregate.field("TimeZone");
+			if (!timeZoneAggregate.isNull) {
+				metadata.TimeZone = timeZoneAggregate.asInt();
 				// TimeZone is an index into NewsMetadataUtils.timeZoneNames. The flag tells the
 				// timestamp formatter to use it in place of the local zone.
 				metadata.TimeZoneSpecified = true;
