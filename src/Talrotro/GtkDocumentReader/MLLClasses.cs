@@ -18,8 +18,8 @@ namespace Talrotro.GtkDocumentReader
         {
             try
             {
-                var comment = new GenericTextParser(text, style, searchHelper);
-                comment.AddToBlock(block, "style_content");
+                var textParser = new GenericTextParser(text, style, searchHelper);
+                textParser.AddToBlock(block, "style_content");
             }
             catch (Exception ex)
             {
@@ -42,10 +42,10 @@ namespace Talrotro.GtkDocumentReader
         {
             try
             {
-                var comment = new GenericTextParser(paragraph.Content, style, searchHelper);
+                var textParser = new GenericTextParser(paragraph.Content, style, searchHelper);
                 // A schema style name "x" maps to the style key "style_x"; an empty style uses
                 // "style_content".
-                var rootBlocks = comment.AddToBlock(block, string.IsNullOrEmpty(paragraph.Style) ? "style_content" : "style_" + paragraph.Style);
+                var rootBlocks = textParser.AddToBlock(block, string.IsNullOrEmpty(paragraph.Style) ? "style_content" : "style_" + paragraph.Style);
 
                 // Only the first embedded object is rendered; any others are ignored.
                 if (paragraph.EmbeddedObject.Length > 0)
@@ -164,15 +164,15 @@ namespace Talrotro.GtkDocumentReader
     }
     #endregion
 
-    #region Table Paragraph
+    #region PRE and Table Paragraph
     class PreParagraph
     {
         public static bool AddToBlock(BlockCollection block, string text, DocumentStyle style, TagUtil searchHelper)
         {
             // Text is shown as-is in the pre style, with no markup parsing.
-            Paragraph errorPara = new Paragraph() { Style = style.GetStyle("style_pre") };
-            errorPara.Inlines.Add(new Run(text));
-            block.Add(errorPara);
+            Paragraph paragraph = new Paragraph() { Style = style.GetStyle("style_pre") };
+            paragraph.Inlines.Add(new Run(text));
+            block.Add(paragraph);
             return true;
         }
     }
@@ -183,11 +183,11 @@ namespace Talrotro.GtkDocumentReader
         {
             try
             {
-                var comment = new GenericTextParser(text, style, searchHelper);
+                var textParser = new GenericTextParser(text, style, searchHelper);
                 // Lists are disabled so that list tags in table text are ignored and the rows stay
                 // inline in the pre-styled paragraphs.
-                comment.TagAllowBulletList = false;
-                comment.AddToBlock(block, "style_pre");
+                textParser.TagAllowBulletList = false;
+                textParser.AddToBlock(block, "style_pre");
             }
             catch (Exception ex)
             {

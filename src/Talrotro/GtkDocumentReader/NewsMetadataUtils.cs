@@ -21,57 +21,57 @@ namespace Talrotro.GtkDocumentReader
             if (md.By == null || md.By.Length == 0)
                 return str;
             // defaults for English language 
-            string rssStringStart = "By ";
+            string byStringStart = "By ";
             string separator = ", ";
             string lastSeparator = " and ";
-            string rssStringEnd = "";
+            string byStringEnd = "";
 
 
             // Languages without a case, including ja and zh, fall back to the English wording.
             switch (md.Language)
             {
                 case NewsDocSchema.DocumentLang.fr:
-                    rssStringStart = "Par ";
+                    byStringStart = "Par ";
                     separator = ", ";
                     lastSeparator = " et ";
-                    rssStringEnd = "";
+                    byStringEnd = "";
                     break;
                 case NewsDocSchema.DocumentLang.de:
-                    rssStringStart = "Von ";
+                    byStringStart = "Von ";
                     separator = ", ";
                     lastSeparator = " und ";
-                    rssStringEnd = "";
+                    byStringEnd = "";
                     break;
                 case NewsDocSchema.DocumentLang.es:
-                    rssStringStart = "Por ";
+                    byStringStart = "Por ";
                     separator = ", ";
                     lastSeparator = " y ";
-                    rssStringEnd = "";
+                    byStringEnd = "";
                     break;
                 case NewsDocSchema.DocumentLang.pt:
-                    rssStringStart = "Por ";
+                    byStringStart = "Por ";
                     separator = ", ";
                     lastSeparator = " e ";
-                    rssStringEnd = "";
+                    byStringEnd = "";
                     break;
                 case NewsDocSchema.DocumentLang.it:
-                    rssStringStart = "Di ";
+                    byStringStart = "Di ";
                     separator = ", ";
                     lastSeparator = " e ";
-                    rssStringEnd = "";
+                    byStringEnd = "";
                     break;
                 case NewsDocSchema.DocumentLang.ru:
-                    rssStringStart = "";
+                    byStringStart = "";
                     separator = ", ";
                     // For Russian there is no prefix, and the last separator is a comma, not a
                     // conjunction.
                     lastSeparator = ", ";
-                    rssStringEnd = "";
+                    byStringEnd = "";
                     break;
             }
 
             // Example in English: ["A","B","C"] gives "By A, B and C", and ["A"] gives "By A".
-            str = rssStringStart + md.By[0];
+            str = byStringStart + md.By[0];
 
             for (int i = 1; i < md.By.Length - 1; i++)
             {
@@ -81,7 +81,7 @@ namespace Talrotro.GtkDocumentReader
             {
                 str = str + lastSeparator + md.By[md.By.Length - 1];
             }
-            str = str + rssStringEnd;
+            str = str + byStringEnd;
             return GenericTextParser.PreprocessText( str );
         }
 

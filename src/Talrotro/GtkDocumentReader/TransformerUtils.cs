@@ -98,8 +98,8 @@ namespace Talrotro.GtkDocumentReader {
 
         public static bool DefaultMllParagraphTransform(string p, DocumentStyle docStyle, TagUtil tagManager, BlockCollection blocks)
         {
-            string mallKeysStr = p.Replace("\\u0010", " ").Trim();
-            return MllParagraph.AddToBlock(blocks, mallKeysStr, docStyle, tagManager);
+            string mllText = p.Replace("\\u0010", " ").Trim();
+            return MllParagraph.AddToBlock(blocks, mllText, docStyle, tagManager);
         }
 
         public static bool DefaultMllExParagraphTransform(MLLExParagraph p, DocumentStyle docStyle, TagUtil tagManager, BlockCollection blocks)
@@ -147,17 +147,17 @@ namespace Talrotro.GtkDocumentReader {
                     
                     // Cell style key is built as style_table_{Style or default} plus _header or
                     // _cell, e.g. Style "grid" on a body row gives style_table_grid_cell.
-                    string styleS = "style_table_default";
+                    string cellStyle = "style_table_default";
                     if (!string.IsNullOrEmpty(td.Style)) {
-                        styleS = "style_table_" + td.Style;
+                        cellStyle = "style_table_" + td.Style;
                     }
                     if (tableRow.IsHeaderRow) {
-                        styleS += "_header";
+                        cellStyle += "_header";
                     }
                     else {
-                        styleS += "_cell";
+                        cellStyle += "_cell";
                     }
-                    cell.Style = docStyle.GetStyle(styleS);
+                    cell.Style = docStyle.GetStyle(cellStyle);
 
                     row.Cells.Add(cell);
                 }
