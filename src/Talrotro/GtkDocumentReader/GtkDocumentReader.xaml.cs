@@ -206,7 +206,7 @@ namespace Talrotro.GtkDocumentReader
         }
         public static readonly DependencyProperty ActivePageNumberProperty =
             DependencyProperty.Register("ActivePageNumber", typeof(int), typeof(GtkDocumentReaderControl),
-                new FrameworkPropertyMetadata((int)0, new PropertyChangedCallback(OnActivePageNumberChanged)));
+                new FrameworkPropertyMetadata(0, new PropertyChangedCallback(OnActivePageNumberChanged)));
 
         private static void OnActivePageNumberChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -229,7 +229,7 @@ namespace Talrotro.GtkDocumentReader
         }
         public static readonly DependencyProperty TotalPageCountProperty =
             DependencyProperty.Register("TotalPageCount", typeof(int), typeof(GtkDocumentReaderControl),
-                new FrameworkPropertyMetadata((int)0, new PropertyChangedCallback(OnTotalPageCountChanged)));
+                new FrameworkPropertyMetadata(0, new PropertyChangedCallback(OnTotalPageCountChanged)));
 
         private static void OnTotalPageCountChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -411,7 +411,7 @@ namespace Talrotro.GtkDocumentReader
         }
         public static readonly DependencyProperty InPagingModeProperty =
             DependencyProperty.Register("InPagingMode", typeof(bool), typeof(GtkDocumentReaderControl),
-                new FrameworkPropertyMetadata((bool)true));
+                new FrameworkPropertyMetadata(true));
 
         GtkDocumentSchema.ColumnMode GetRealColumnMode()
         {
@@ -430,7 +430,7 @@ namespace Talrotro.GtkDocumentReader
         }
         public static readonly DependencyProperty DocumentStyleProperty =
             DependencyProperty.Register("DocumentStyle", typeof(string), typeof(GtkDocumentReaderControl),
-                new FrameworkPropertyMetadata((string)"", new PropertyChangedCallback(OnDocumentStyleChanged)));
+                new FrameworkPropertyMetadata("", new PropertyChangedCallback(OnDocumentStyleChanged)));
 
         private static void OnDocumentStyleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -476,7 +476,7 @@ namespace Talrotro.GtkDocumentReader
         }
         public static readonly DependencyProperty SearchStringProperty =
             DependencyProperty.Register("SearchString", typeof(string), typeof(GtkDocumentReaderControl),
-                new FrameworkPropertyMetadata((string)"", new PropertyChangedCallback(OnSearchStringChanged)));
+                new FrameworkPropertyMetadata("", new PropertyChangedCallback(OnSearchStringChanged)));
 
         private static void OnSearchStringChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -500,7 +500,7 @@ namespace Talrotro.GtkDocumentReader
         }
         public static readonly DependencyProperty MaximumCharactersPerColumnProperty =
             DependencyProperty.Register("MaximumCharactersPerColumn", typeof(int), typeof(GtkDocumentReaderControl),
-                new FrameworkPropertyMetadata((int)60, new PropertyChangedCallback(OnMaximumCharactersPerColumnChanged)));
+                new FrameworkPropertyMetadata(60, new PropertyChangedCallback(OnMaximumCharactersPerColumnChanged)));
 
         private static void OnMaximumCharactersPerColumnChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

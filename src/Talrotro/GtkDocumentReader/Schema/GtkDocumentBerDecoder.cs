@@ -334,7 +334,7 @@ namespace Talrotro.GtkDocumentReader.Schema
 
                 GtkDocumentSchema.List list = new GtkDocumentSchema.List() {Type = listAggregate.field("Type").asString()};
 
-                BDE.bcemAggregate itemsAggregate = (listAggregate.field("Items"));                
+                BDE.bcemAggregate itemsAggregate = listAggregate.field("Items");                
                 // A missing Items field becomes an empty array rather than null, so callers can
                 // iterate without a check.
                 if(itemsAggregate.isNull)
@@ -349,7 +349,7 @@ namespace Talrotro.GtkDocumentReader.Schema
                     }
                 }
 
-                BDE.bcemAggregate listItemsAggregate = (listAggregate.field("ListItems"));
+                BDE.bcemAggregate listItemsAggregate = listAggregate.field("ListItems");
                 if (listItemsAggregate.isNull)
                 {
                     // ListItems is jagged: one SectionContent array per list item, each decoded
